@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using BepInEx;
+using Jotunn.Managers;
+using Staffs;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Example
+{
+    /// <summary>
+    /// Plays the part of BepInEx and the game: makes the world and its content, adds the plugin as BepInEx does,
+    /// enters a world with a local player, and carries out one typed line at a time.
+    /// </summary>
+    public static class Host
+    {
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        public static StaffsPlugin Plugin { get; private set; }
+
+        /// <summary>
+        /// Once per process: the game's content, then the plugin on its own object (its Awake runs at once), then
+        /// the event that tells it the game's prefabs are there. The settings file goes under <paramref name="gameRoot"/>.
+        /// </summary>
+        public static void Load(string gameRoot)
+        {
+            if (Plugin) { return; }
+            Paths.GameRootPath = gameRoot;
+            StandInWorld.MakeContent();
+            var manager = new GameObject("BepInEx_Manager");
+            Object.DontDestroyOnLoad(manager);
+            Plugin = manager.AddComponent<StaffsPlugin>();
+            PrefabManager.Instance.StandInVanillaPrefabsAvailable();
+        }
+
+        /// <summary>A freshly entered world with a new local player at the origin.</summary>
+        public static Player Enter() => StandInWorld.Enter(Vector3.zero);
+
+        /// <summary>Carries out one line: a console command, a player's action, <c>wait</c> or <c>show</c>.</summary>
+        public static void Run(string line)
+        {
+            string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) { return; }
+            Player player = Player.m_localPlayer;
+            switch (words[0].ToLowerInvariant())
+            {
+                case "wait":
+                    StandIn.Step(Number(words, 1, 1f));
+                    return;
+                case "show":
+                    Console.Write(Show());
+                    return;
+                case "equip":
+                    Equip(player, string.Join(" ", words.Skip(1)));
+                    return;
+                case "attack":
+                case "secondary":
+                    if (!player.StartAttack(null, words[0] == "secondary"))
+                    {
+                        Console.WriteLine("[host] the attack did not start");
+                    }
+                    return;
+                case "look":
+                    float yaw = Number(words, 1, 0f), pitch = Number(words, 2, 0f);
+                    player.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+                    player.SetLookDir(Quaternion.Euler(pitch, yaw, 0f) * Vector3.forward);
+                    return;
+                case "goto":
+                    Vector3 to = new Vector3(Number(words, 1, 0f), 0f, Number(words, 2, 0f));
+                    to.y = words.Length > 3 ? Number(words, 3, 0f) : ZoneSystem.instance.GetSolidHeight(to);
+                    player.transform.position = to;
+                    return;
+                default:
+                    Console.instance.TryRunCommand(line.Trim());
+                    return;
+            }
+        }
+
+        private static float Number(string[] words, int index, float fallback) =>
+            words.Length > index ? float.Parse(words[index], Inv) : fallback;
+
+        private static void Equip(Player player, string name)
+        {
+            string wanted = name.Trim();
+            ItemDrop.ItemData item = player.GetInventory().GetAllItems().FirstOrDefault(i =>
+                string.Equals(Localization.instance.Localize(i.m_shared.m_name), wanted, StringComparison.OrdinalIgnoreCase) ||
+                (i.m_dropPrefab && string.Equals(i.m_dropPrefab.name, wanted, StringComparison.OrdinalIgnoreCase)));
+            if (item == null)
+            {
+                Console.WriteLine($"[host] no '{wanted}' in the inventory");
+                return;
+            }
+            player.EquipItem(item);
+        }
+
+        /// <summary>What the screen would show, as text.</summary>
+        public static string Show()
+        {
+            var text = new StringBuilder();
+            Player player = Player.m_localPlayer;
+            if (player)
+            {
+                ItemDrop.ItemData hand = player.GetCurrentWeapon();
+                text.AppendLine($"player at {V(player.transform.position)}: health {player.GetHealth():0.#} of {player.GetMaxHealth():0.#}, " +
+                                $"eitr {player.GetEitr():0.#} of {player.GetMaxEitr():0.#}, in hand " +
+                                (hand != null ? $"{Localization.instance.Localize(hand.m_shared.m_name)} (durability {hand.m_durability:0.#})" : "nothing"));
+                text.AppendLine("  effects: " + Effects(player));
+                text.AppendLine("  inventory: " + string.Join(", ", player.GetInventory().GetAllItems()
+                    .Select(i => Localization.instance.Localize(i.m_shared.m_name))));
+            }
+            foreach (Character character in Character.GetAllCharacters().Where(c => c && c != player))
+            {
+                if (player && Vector3.Distance(character.transform.position, player.transform.position) > 60f) { continue; }
+                text.AppendLine($"{Localization.instance.Localize(character.m_name)} at {V(character.transform.position)}: " +
+                                $"health {character.GetHealth():0.#} of {character.GetMaxHealth():0.#}, level {character.GetLevel()}" +
+                                $"{(character.IsTamed() ? ", tamed" : "")}, size {character.transform.localScale.x:0.##}, " +
+                                $"effects: {Effects(character)}");
+            }
+            text.AppendLine($"weather {EnvMan.instance.GetCurrentEnvironment()?.m_name}");
+            return text.ToString();
+        }
+
+        private static string Effects(Character character)
+        {
+            List<StatusEffect> effects = character.GetSEMan().GetStatusEffects();
+            return effects.Count == 0 ? "none" :
+                string.Join(", ", effects.Select(e => $"{Localization.instance.Localize(e.m_name)} ({e.GetRemaningTime():0.#} s left)"));
+        }
+
+        private static string V(Vector3 v) => string.Format(Inv, "({0:0.#}, {1:0.#}, {2:0.#})", v.x, v.y, v.z);
+    }
+}
