@@ -51,7 +51,7 @@ namespace Example
                     StandIn.Step(Number(words, 1, 1f));
                     return;
                 case "show":
-                    Console.Write(Show());
+                    System.Console.Write(Show());
                     return;
                 case "equip":
                     Equip(player, string.Join(" ", words.Skip(1)));
@@ -60,7 +60,7 @@ namespace Example
                 case "secondary":
                     if (!player.StartAttack(null, words[0] == "secondary"))
                     {
-                        Console.WriteLine("[host] the attack did not start");
+                        System.Console.WriteLine("[host] the attack did not start");
                     }
                     return;
                 case "look":
@@ -90,7 +90,7 @@ namespace Example
                 (i.m_dropPrefab && string.Equals(i.m_dropPrefab.name, wanted, StringComparison.OrdinalIgnoreCase)));
             if (item == null)
             {
-                Console.WriteLine($"[host] no '{wanted}' in the inventory");
+                System.Console.WriteLine($"[host] no '{wanted}' in the inventory");
                 return;
             }
             player.EquipItem(item);

@@ -14,13 +14,13 @@ namespace Example
         {
             Host.Load(Directory.GetCurrentDirectory());
             Host.Enter();
-            TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            TextReader input = args.Length > 0 ? new StreamReader(args[0]) : System.Console.In;
             string line;
             while ((line = input.ReadLine()) != null)
             {
-                Console.WriteLine("> " + line);
+                System.Console.WriteLine("> " + line);
                 try { Host.Run(line); }
-                catch (Exception e) { Console.WriteLine("[host] " + e.Message); }
+                catch (Exception e) { System.Console.WriteLine("[host] " + e.Message); }
             }
         }
     }

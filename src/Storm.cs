@@ -1,5 +1,4 @@
 using System.Linq;
-using Staffs.Mods;
 using UnityEngine;
 
 namespace Staffs

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using Jotunn.Managers;
-using Staffs.Mods;
 using UnityEngine;
 
 namespace Staffs
