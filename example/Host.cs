@@ -37,7 +37,14 @@ namespace Example
         }
 
         /// <summary>A freshly entered world with a new local player at the origin.</summary>
-        public static Player Enter() => StandInWorld.Enter(Vector3.zero);
+        public static Player Enter()
+        {
+            Player player = StandInWorld.Enter(Vector3.zero);
+            s_entered = new HashSet<GameObject>(StandIn.SceneObjects);
+            return player;
+        }
+
+        private static HashSet<GameObject> s_entered = new HashSet<GameObject>();
 
         /// <summary>Carries out one line: a console command, a player's action, <c>wait</c> or <c>show</c>.</summary>
         public static void Run(string line)
@@ -101,25 +108,39 @@ namespace Example
         {
             var text = new StringBuilder();
             Player player = Player.m_localPlayer;
-            if (player)
+            ItemDrop.ItemData hand = player.GetCurrentWeapon();
+            text.AppendLine($"player at {V(player.transform.position)}: health {player.GetHealth():0.#} of {player.GetMaxHealth():0.#}, " +
+                            $"eitr {player.GetEitr():0.#} of {player.GetMaxEitr():0.#}, in hand " +
+                            (hand != null ? $"{Localization.instance.Localize(hand.m_shared.m_name)} (durability {hand.m_durability:0.#})" : "nothing"));
+            text.AppendLine($"  skills: Elemental Magic {player.GetSkillLevel(Skills.SkillType.ElementalMagic):0}, " +
+                            $"Blood Magic {player.GetSkillLevel(Skills.SkillType.BloodMagic):0}; effects: {Effects(player)}");
+            text.AppendLine("  inventory: " + string.Join(", ", player.GetInventory().GetAllItems()
+                .Select(i => Localization.instance.Localize(i.m_shared.m_name))));
+            foreach (Character character in Character.GetAllCharacters())
             {
-                ItemDrop.ItemData hand = player.GetCurrentWeapon();
-                text.AppendLine($"player at {V(player.transform.position)}: health {player.GetHealth():0.#} of {player.GetMaxHealth():0.#}, " +
-                                $"eitr {player.GetEitr():0.#} of {player.GetMaxEitr():0.#}, in hand " +
-                                (hand != null ? $"{Localization.instance.Localize(hand.m_shared.m_name)} (durability {hand.m_durability:0.#})" : "nothing"));
-                text.AppendLine("  effects: " + Effects(player));
-                text.AppendLine("  inventory: " + string.Join(", ", player.GetInventory().GetAllItems()
-                    .Select(i => Localization.instance.Localize(i.m_shared.m_name))));
-            }
-            foreach (Character character in Character.GetAllCharacters().Where(c => c && c != player))
-            {
-                if (player && Vector3.Distance(character.transform.position, player.transform.position) > 60f) { continue; }
+                if (character == player || Vector3.Distance(character.transform.position, player.transform.position) > 60f) { continue; }
+                MonsterAI ai = character.GetComponent<MonsterAI>();
+                GameObject follows = ai ? ai.GetFollowTarget() : null;
+                Character targets = ai ? ai.GetTargetCreature() : null;
                 text.AppendLine($"{Localization.instance.Localize(character.m_name)} at {V(character.transform.position)}: " +
-                                $"health {character.GetHealth():0.#} of {character.GetMaxHealth():0.#}, level {character.GetLevel()}" +
-                                $"{(character.IsTamed() ? ", tamed" : "")}, size {character.transform.localScale.x:0.##}, " +
-                                $"effects: {Effects(character)}");
+                                $"health {character.GetHealth():0.#} of {character.GetMaxHealth():0.#}, level {character.GetLevel()}, " +
+                                $"{EnemyHud.instance.StandInStars(character)} star(s) shown{(character.IsTamed() ? ", tamed" : "")}, " +
+                                $"size {character.transform.localScale.x:0.##}" +
+                                (follows ? $", follows {follows.name}" : "") + (targets ? $", targets {Localization.instance.Localize(targets.m_name)}" : "") +
+                                $"; effects: {Effects(character)}");
             }
-            text.AppendLine($"weather {EnvMan.instance.GetCurrentEnvironment()?.m_name}");
+            // What the staffs put in the world: everything made since the world was entered that is not a character.
+            foreach (var made in StandIn.SceneObjects.Where(o => !s_entered.Contains(o) && !o.GetComponent<Character>()).GroupBy(o => o.name))
+            {
+                GameObject first = made.First();
+                Light light = first.GetComponentInChildren<Light>();
+                text.AppendLine($"object {made.Key} x{made.Count()} at {V(first.transform.position)}" +
+                                (light ? string.Format(Inv, ", light {0:0.##} at {1}", light.intensity, V(light.transform.position)) : ""));
+            }
+            EnvMan env = EnvMan.instance;
+            text.AppendLine($"weather {env.GetCurrentEnvironment()?.m_name} in the {env.GetCurrentBiome()}, wind {env.GetWindIntensity():0.##} " +
+                            $"toward {V(env.GetWindDir())}, time of day {env.GetDayFraction():0.###}" +
+                            (ParticleMist.instance ? $", mist particles {ParticleMist.instance.m_ps.particleCount}" : ""));
             return text.ToString();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -17,13 +18,13 @@ namespace Tests
     {
         private static readonly string Root = Directory.CreateTempSubdirectory("staffs-tests-").FullName;
         private readonly StringWriter _out = new StringWriter();
-        private readonly TextWriter _was = Console.Out;
+        private readonly TextWriter _was = System.Console.Out;
 
         public Player Player { get; }
 
         public World()
         {
-            Console.SetOut(_out);
+            System.Console.SetOut(_out);
             Host.Load(Root);
             Player = Host.Enter();
         }
@@ -38,7 +39,22 @@ namespace Tests
 
         public string Log => _out.ToString();
 
-        public void Dispose() => Console.SetOut(_was);
+        private readonly List<Action> _restore = new List<Action>();
+
+        /// <summary>Sets a setting of the plugin's for this world alone, as an edit of its file would.</summary>
+        public void Set<T>(string section, string key, T value)
+        {
+            BepInEx.Configuration.ConfigEntry<T> entry = Host.Plugin.Config.Bind(section, key, value, "");
+            T was = entry.Value;
+            entry.Value = value;
+            _restore.Add(() => entry.Value = was);
+        }
+
+        public void Dispose()
+        {
+            _restore.ForEach(undo => undo());
+            System.Console.SetOut(_was);
+        }
 
         /// <summary>Starts the example host as its own process in a game folder, with these lines as its input.</summary>
         public static string Launch(string gameRoot, params string[] lines)
