@@ -75,6 +75,9 @@ namespace Example
                     player.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
                     player.SetLookDir(Quaternion.Euler(pitch, yaw, 0f) * Vector3.forward);
                     return;
+                case "pickup":
+                    PickUp(player);
+                    return;
                 case "goto":
                     Vector3 to = new Vector3(Number(words, 1, 0f), 0f, Number(words, 2, 0f));
                     to.y = words.Length > 3 ? Number(words, 3, 0f) : ZoneSystem.instance.GetSolidHeight(to);
@@ -103,6 +106,21 @@ namespace Example
             player.EquipItem(item);
         }
 
+        /// <summary>The player's interact key on the nearest item lying within 3 m: it goes into the inventory.</summary>
+        private static void PickUp(Player player)
+        {
+            ItemDrop drop = Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None)
+                .Where(d => !d.transform.parent && Vector3.Distance(d.transform.position, player.transform.position) < 3f)
+                .OrderBy(d => Vector3.Distance(d.transform.position, player.transform.position)).FirstOrDefault();
+            if (!drop || !player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(drop.name.Replace("(Clone)", "")), 1))
+            {
+                System.Console.WriteLine("[host] nothing to pick up");
+                return;
+            }
+            System.Console.WriteLine($"[host] picked up {Localization.instance.Localize(drop.m_itemData.m_shared.m_name)}");
+            Object.Destroy(drop.gameObject);
+        }
+
         /// <summary>What the screen would show, as text.</summary>
         public static string Show()
         {
@@ -128,6 +146,13 @@ namespace Example
                                 $"size {character.transform.localScale.x:0.##}" +
                                 (follows ? $", follows {follows.name}" : "") + (targets ? $", targets {Localization.instance.Localize(targets.m_name)}" : "") +
                                 $"; effects: {Effects(character)}");
+                Rigidbody body = character.GetComponent<Rigidbody>();
+                Animator animator = character.GetComponentInChildren<Animator>();
+                if (body && animator)
+                {
+                    text.AppendLine(string.Format(Inv, "  moving {0:0.##} m/s, animation speed {1:0.###}",
+                                                  new Vector3(body.linearVelocity.x, 0f, body.linearVelocity.z).magnitude, animator.speed));
+                }
             }
             // What the staffs put in the world: everything made since the world was entered that is not a character.
             foreach (var made in StandIn.SceneObjects.Where(o => !s_entered.Contains(o) && !o.GetComponent<Character>()).GroupBy(o => o.name))
@@ -136,6 +161,15 @@ namespace Example
                 Light light = first.GetComponentInChildren<Light>();
                 text.AppendLine($"object {made.Key} x{made.Count()} at {V(first.transform.position)}" +
                                 (light ? string.Format(Inv, ", light {0:0.##} at {1}", light.intensity, V(light.transform.position)) : ""));
+            }
+            // What the staffs hung on the player: a light that moves with it.
+            foreach (Transform part in player.transform)
+            {
+                Light light = part.GetComponent<Light>();
+                if (light)
+                {
+                    text.AppendLine(string.Format(Inv, "light {0} over the player: {1:0.##} at {2}, range {3:0.#}", part.name, light.intensity, V(part.position), light.range));
+                }
             }
             EnvMan env = EnvMan.instance;
             text.AppendLine($"weather {env.GetCurrentEnvironment()?.m_name} in the {env.GetCurrentBiome()}, wind {env.GetWindIntensity():0.##} " +

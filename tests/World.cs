@@ -52,7 +52,7 @@ namespace Tests
 
         public void Dispose()
         {
-            _restore.ForEach(undo => undo());
+            for (int i = _restore.Count - 1; i >= 0; i--) { _restore[i](); }
             System.Console.SetOut(_was);
         }
 
