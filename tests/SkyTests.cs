@@ -295,5 +295,91 @@ namespace Tests
             }
             Assert.DoesNotContain("could not be read", world.Log);
         }
+        [Fact]
+        public void TimeBubbleTravelsWithItsCasterSparesPlayersAndWhatIsBeyondItAndANewCastReplacesTheOld()
+        {
+            using var world = new World();
+            world.Set("Staff of Time", "SlowSeconds", 20f);
+            world.Set("Staff of Time", "StopSeconds", 1f);
+            world.Set("Staff of Time", "Cooldown", 0f);
+            world.Run("devcommands", "skastaffs give Staff of Time", "equip Staff of Time");
+            Character dwarf = Spawn(world, "Greydwarf", 0f, -48f);
+            world.Run("attack", "wait 0.8");
+            Assert.Equal(1f, Anim(dwarf));
+            Assert.Equal(1f, world.Player.GetComponent<Animator>().speed);
+
+            world.Run("goto 0 -30", "wait 0.1");
+            Assert.Equal(0.1f, Anim(dwarf), 3);
+
+            // The stop replaces the slow, so when it is over the world runs at full speed.
+            world.Run("secondary", "wait 0.5");
+            Assert.True(Anim(dwarf) < 0.01f);
+            world.Run("wait 1");
+            Assert.Equal(1f, Anim(dwarf));
+        }
+
+        [Fact]
+        public void StormWithoutWindOrLightningAndClarityWithAWeatherTheGameLacks()
+        {
+            using var world = new World();
+            world.Set("Staff of Storms", "FullWind", false);
+            world.Set("Staff of Storms", "ExtraLightning", false);
+            world.Set("Staff of Storms", "LightningEvery", 0.5f);
+            world.Set("Staff of Clarity", "Weather", "NoSuchWeather");
+            world.Run("devcommands", "skastaffs give Staff of Storms", "skastaffs give Staff of Clarity", "equip Staff of Storms", "attack");
+            for (int i = 0; i < 10; i++)
+            {
+                world.Run("wait 0.2");
+                Assert.Empty(Made("SkaStaffs_bolt"));
+            }
+            Assert.Equal("ThunderStorm", Weather);
+            Assert.Equal(0.25f, EnvMan.instance.GetWindIntensity());
+
+            world.Run("goto 3000 3000", "equip Staff of Clarity", "attack", "wait 1.5");
+            Assert.Contains("Staff of Clarity: clear weather was called", world.Log);
+            Assert.DoesNotContain("Staff of Clarity: weather set", world.Log);
+            Assert.Equal("Snow", Weather);
+        }
+
+        [Fact]
+        public void RosesHealsTamedCreaturesInsideButNotWildOnesNorThePlayerOutside()
+        {
+            using var world = new World();
+            world.Run("devcommands", "skastaffs give Staff of Roses", "equip Staff of Roses", "look 90");
+            Character tamed = Spawn(world, "Skeleton_Friendly", 0f, 4f), wild = Spawn(world, "Deer", 0f, -4f);
+            foreach (Character c in new[] { tamed, wild, world.Player }) { c.SetHealth(c.GetMaxHealth() / 2f); }
+            world.Run("attack", "wait 1.5");
+            Assert.True(tamed.GetHealth() > tamed.GetMaxHealth() / 2f);
+            Assert.Equal(wild.GetMaxHealth() / 2f, wild.GetHealth());
+            float health = world.Player.GetHealth();
+            Assert.True(health > 50f);
+            world.Run("goto 20 0", "wait 2");
+            Assert.Equal(health, world.Player.GetHealth());
+        }
+
+        [Fact]
+        public void SoulLanternWithoutPushTimeClearsTheMistAtOnceAndItComesBackAfter()
+        {
+            using var world = new World();
+            world.Set("Soul Lantern Staff", "PushSeconds", 0f);
+            world.Set("Soul Lantern Staff", "Seconds", 2f);
+            world.Run("devcommands", "skastaffs give Soul Lantern Staff", "equip Soul Lantern Staff", "goto -3000 3000", "wait 0.5");
+            world.Run("attack", "wait 0.3");
+            Assert.Contains("mist in the air removed.", world.Log);
+            Assert.Equal(0, ParticleMist.instance.m_ps.particleCount);
+            world.Run("wait 2.5");
+            Assert.True(ParticleMist.instance.m_ps.particleCount > 0);
+        }
+
+        [Fact]
+        public void NightGoesToTheNearerMidnightAndGivesTheSkyBackIndoors()
+        {
+            using var world = new World();
+            world.Run("devcommands", "skastaffs give Staff of Night", "equip Staff of Night", "wait 400", "attack", "wait 6");
+            Assert.Contains("the sky here turns from 12.5 h to midnight.", world.Log);
+            Assert.Equal(1f, EnvMan.instance.GetDayFraction());
+            world.Run("goto 0 0 3500", "wait 6");
+            Assert.Equal(0.52f, EnvMan.instance.GetDayFraction(), 0.01f);
+        }
     }
 }
