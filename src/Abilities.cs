@@ -426,11 +426,11 @@ namespace Staffs
                     break;
 
                 case Ability.Night:
-                    cast = Night.Cast(player, bright: false);
+                    cast = Night.Cast(player, day: false);
                     break;
 
                 case Ability.Sun:
-                    cast = Night.Cast(player, bright: true);
+                    cast = Night.Cast(player, day: true);
                     break;
 
                 case Ability.Release:

@@ -26,17 +26,17 @@ namespace Staffs
             s_blend = 0f;
         }
 
-        public static bool Cast(Player player, bool bright)
+        public static bool Cast(Player player, bool day)
         {
             // Indoors there is no sky to change, so the cast is refused.
             if (player.InInterior())
             {
-                player.Message(MessageHud.MessageType.Center, bright ? "There is no sky to light from here" : "There is no sky to darken from here");
+                player.Message(MessageHud.MessageType.Center, day ? "There is no sky to light from here" : "There is no sky to darken from here");
                 return false;
             }
             Vector3 centre = player.transform.position;
-            float seconds = bright ? Settings.SunSeconds.Value : Settings.NightSeconds.Value;
-            Net.Send(bright ? Net.Kind.Sun : Net.Kind.Night, package => { package.Write(centre); package.Write(seconds); });
+            float seconds = day ? Settings.SunSeconds.Value : Settings.NightSeconds.Value;
+            Net.Send(day ? Net.Kind.Sun : Net.Kind.Night, package => { package.Write(centre); package.Write(seconds); });
             return true;
         }
 
