@@ -116,6 +116,16 @@ namespace Example
                             $"Blood Magic {player.GetSkillLevel(Skills.SkillType.BloodMagic):0}; effects: {Effects(player)}");
             text.AppendLine("  inventory: " + string.Join(", ", player.GetInventory().GetAllItems()
                 .Select(i => Localization.instance.Localize(i.m_shared.m_name))));
+            // What the right hand holds: the model's parts, its light, how many crackle arcs show this frame, its head effects.
+            foreach (Transform part in player.GetComponent<VisEquipment>().m_rightHand)
+            {
+                Light light = part.GetComponentInChildren<Light>();
+                LineRenderer[] arcs = part.GetComponentsInChildren<LineRenderer>(true).Where(l => l.name == "crackle").ToArray();
+                text.AppendLine($"  right hand: {part.name} ({string.Join(", ", part.GetComponentsInChildren<MeshRenderer>().Select(r => r.name))})" +
+                                (light ? string.Format(Inv, ", light {0:0.##} range {1:0.#}", light.intensity, light.range) : ", no light") +
+                                (arcs.Length > 0 ? $", crackle arcs {arcs.Count(l => l.enabled)} of {arcs.Length} showing" : "") +
+                                string.Concat(part.GetComponentsInChildren<ParticleSystem>().Select(p => $", head effect {p.name}{(p.isPlaying ? " playing" : "")}")));
+            }
             foreach (Character character in Character.GetAllCharacters())
             {
                 if (character == player || Vector3.Distance(character.transform.position, player.transform.position) > 60f) { continue; }
