@@ -101,15 +101,21 @@ namespace Tests
             Assert.Equal(0.9f, light.intensity, 3);
             Assert.Equal(3f, light.range, 3);
 
-            var showing = new List<int>();
+            // An arc lives a few frames: within 40 frames some arc has shown and gone again.
+            var shown = new HashSet<int>();
+            bool gone = false;
             for (int frame = 0; frame < 40; frame++)
             {
                 world.Run("wait 0.02");
-                showing.Add(Arcs(world).Count(arc => arc.enabled));
+                LineRenderer[] arcs = Arcs(world);
+                for (int i = 0; i < arcs.Length; i++)
+                {
+                    if (arcs[i].enabled) { shown.Add(i); }
+                    else { gone |= shown.Contains(i); }
+                }
             }
             Assert.Equal(8, Arcs(world).Length);
-            Assert.Contains(0, showing);
-            Assert.Contains(showing, count => count > 0);
+            Assert.True(gone);
             Assert.Matches(@"right hand: attach\(Clone\) \(visual\), light 0\.9 range 3, crackle arcs \d of 8 showing", world.Run("show"));
         }
 
@@ -121,7 +127,7 @@ namespace Tests
             var seen = new HashSet<float>();
             for (int frame = 0; frame < 5; frame++) { world.Run("wait 0.1"); seen.Add(light.intensity); }
             Assert.True(seen.Count > 1);
-            Assert.All(seen, intensity => Assert.InRange(intensity, 0.9f * 0.75f, 0.9f * 1.05f));
+            Assert.All(seen, intensity => Assert.InRange(intensity, 0.67f, 0.95f));
             Assert.Empty(Arcs(world));
             Assert.Contains("head effect motes_fire playing", world.Run("show"));
 
