@@ -75,6 +75,9 @@ namespace Example
                     player.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
                     player.SetLookDir(Quaternion.Euler(pitch, yaw, 0f) * Vector3.forward);
                     return;
+                case "reload":
+                    ZNetScene.instance.StandInReload();
+                    return;
                 case "goto":
                     Vector3 to = new Vector3(Number(words, 1, 0f), 0f, Number(words, 2, 0f));
                     to.y = words.Length > 3 ? Number(words, 3, 0f) : ZoneSystem.instance.GetSolidHeight(to);

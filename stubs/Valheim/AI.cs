@@ -138,6 +138,8 @@ public class MonsterAI : BaseAI
     public bool m_sleeping;
     public float m_wakeupRange = 5f;
 
+    private static readonly int s_sleepingKey = "sleeping".GetStableHashCode();
+
     protected Character m_targetCreature;
     protected StaticTarget m_targetStatic;
 
@@ -154,6 +156,7 @@ public class MonsterAI : BaseAI
         m_timeSinceAttack = 1000f;
         if (m_nview)
         {
+            m_sleeping = m_nview.IsValid() ? m_nview.GetZDO().GetInt(s_sleepingKey, m_sleeping ? 1 : 0) != 0 : m_sleeping;
             m_nview.Register("RPC_Wakeup", RPC_Wakeup);
         }
     }
@@ -166,6 +169,7 @@ public class MonsterAI : BaseAI
     public void Wakeup()
     {
         m_sleeping = false;
+        m_nview?.GetZDO()?.Set(s_sleepingKey, 0);
     }
 
     public bool IsSleeping()

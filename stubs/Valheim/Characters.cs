@@ -24,6 +24,9 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
     }
 
     private static readonly List<Character> s_characters = new List<Character>();
+    // Kept in the ZDO, as the game does, so a character made again from it keeps them.
+    private static readonly int s_levelKey = "level".GetStableHashCode();
+    private static readonly int s_tamedKey = "tamed".GetStableHashCode();
 
     /// <summary>A name token such as "$enemy_greydwarf", shown through Localization.</summary>
     public string m_name = "";
@@ -67,6 +70,11 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
         m_baseAI = GetComponent<BaseAI>();
         m_seman = new SEMan(this, m_nview);
         m_lookDir = transform.forward;
+        if (m_nview != null && m_nview.IsValid())
+        {
+            m_level = m_nview.GetZDO().GetInt(s_levelKey, m_level);
+            m_tamed = m_nview.GetZDO().GetInt(s_tamedKey, m_tamed ? 1 : 0) != 0;
+        }
         m_currentHealth = GetMaxHealth();
         s_characters.Add(this);
         OnAwake();
@@ -288,6 +296,7 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
     {
         bool full = m_currentHealth >= GetMaxHealth();
         m_level = Mathf.Max(1, level);
+        m_nview?.GetZDO()?.Set(s_levelKey, m_level);
         m_currentHealth = full ? GetMaxHealth() : Mathf.Min(m_currentHealth, GetMaxHealth());
     }
 
@@ -299,6 +308,7 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
     public void SetTamed(bool tamed)
     {
         m_tamed = tamed;
+        m_nview?.GetZDO()?.Set(s_tamedKey, tamed ? 1 : 0);
     }
 
     public virtual bool IsPlayer()

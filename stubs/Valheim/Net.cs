@@ -221,6 +221,9 @@ public class ZNetView : MonoBehaviour
     /// <summary>While set, new objects get no ZDO: they stay local and invalid.</summary>
     public static bool m_forceDisableInit;
 
+    /// <summary>While set, the next view to wake takes this ZDO (an object made again from its values) instead of a new one.</summary>
+    internal static ZDO m_initZDO;
+
     private static readonly int s_scaleKey = "scale".GetStableHashCode();
 
     public bool m_syncInitialScale;
@@ -235,7 +238,7 @@ public class ZNetView : MonoBehaviour
         {
             return;
         }
-        m_zdo = new ZDO
+        m_zdo = m_initZDO ?? new ZDO
         {
             m_prefab = PrefabName(gameObject.name).GetStableHashCode(),
             m_owner = ZNet.instance ? ZNet.instance.GetUID() : 0L,
@@ -393,6 +396,29 @@ public class ZNetScene : MonoBehaviour
     {
         m_instances.RemoveAll(view => !view);
         return m_instances;
+    }
+
+    /// <summary>
+    /// Stand-in only: the area is left and entered again. Every creature (not the players) is unloaded, its ZDO kept,
+    /// and made again from its prefab and ZDO where it stood, as the game does with what comes back into range.
+    /// </summary>
+    public void StandInReload()
+    {
+        foreach (ZNetView view in GetInstances().ToArray())
+        {
+            GameObject prefab = GetPrefab(view.GetZDO().GetPrefab());
+            if (!prefab || !view.GetComponent<Character>() || view.GetComponent<Player>())
+            {
+                continue;
+            }
+            ZDO zdo = view.GetZDO();
+            Vector3 at = view.transform.position;
+            Quaternion rotation = view.transform.rotation;
+            UnityEngine.Object.Destroy(view.gameObject);
+            ZNetView.m_initZDO = zdo;
+            try { UnityEngine.Object.Instantiate(prefab, at, rotation); }
+            finally { ZNetView.m_initZDO = null; }
+        }
     }
 
     internal void AddInstance(ZNetView view)
