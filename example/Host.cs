@@ -78,6 +78,9 @@ namespace Example
                 case "pickup":
                     PickUp(player);
                     return;
+                case "reload":
+                    ZNetScene.instance.StandInReload();
+                    return;
                 case "goto":
                     Vector3 to = new Vector3(Number(words, 1, 0f), 0f, Number(words, 2, 0f));
                     to.y = words.Length > 3 ? Number(words, 3, 0f) : ZoneSystem.instance.GetSolidHeight(to);
