@@ -125,7 +125,7 @@ namespace Example
                 text.AppendLine($"{Localization.instance.Localize(character.m_name)} at {V(character.transform.position)}: " +
                                 $"health {character.GetHealth():0.#} of {character.GetMaxHealth():0.#}, level {character.GetLevel()}, " +
                                 $"{EnemyHud.instance.StandInStars(character)} star(s) shown{(character.IsTamed() ? ", tamed" : "")}, " +
-                                $"size {character.transform.localScale.x:0.##}" +
+                                $"size {character.transform.localScale.x:0.##}" + (character.IsStaggering() ? ", staggered" : "") +
                                 (follows ? $", follows {follows.name}" : "") + (targets ? $", targets {Localization.instance.Localize(targets.m_name)}" : "") +
                                 $"; effects: {Effects(character)}");
             }

@@ -83,7 +83,8 @@ namespace UnityEngine
                 Scene.DestroyNow(obj);
                 return;
             }
-            Scene.DestroyLater(obj, Time.time + Math.Max(0f, t));
+            // On the double clock: the float Time.time, rounded late the longer the clock runs, would put a delay of 0 a frame late.
+            Scene.DestroyLater(obj, Time.s_time + Math.Max(0f, t));
         }
 
         public static void DestroyImmediate(Object obj)

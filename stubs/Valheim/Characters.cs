@@ -123,7 +123,6 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
         {
             return;
         }
-        m_seman.Update(fixedDeltaTime);
         if (m_staggerTimer > 0f)
         {
             m_staggerTimer -= fixedDeltaTime;
@@ -131,6 +130,8 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
         // Stagger damage wears off over five seconds.
         m_staggerDamage = Mathf.Max(0f, m_staggerDamage - GetMaxHealth() * m_staggerDamageFactor * 0.2f * fixedDeltaTime);
         UpdateMotion(fixedDeltaTime);
+        // The status effects come after the character's own motion, so what they set on its body stands.
+        m_seman.Update(fixedDeltaTime);
     }
 
     /// <summary>Walks or runs along the move direction at the speed the status effects leave, and carries any push.</summary>

@@ -129,6 +129,8 @@ public class Terminal : MonoBehaviour
             // One in front, the rest round it.
             float bearing = 2f * Mathf.PI * i / count;
             Vector3 at = front + (count > 1 ? new Vector3(Mathf.Cos(bearing), 0f, Mathf.Sin(bearing)) * (0.5f + 0.3f * count) : Vector3.zero);
+            // What has no body to fall (a sapling, a rock) is put on the ground.
+            if (!prefab.GetComponent<Rigidbody>() && ZoneSystem.instance) { at.y = ZoneSystem.instance.GetSolidHeight(at); }
             GameObject spawned = Instantiate(prefab, at, Quaternion.LookRotation(-player.transform.forward));
             Character character = spawned.GetComponent<Character>();
             if (character && level > 1)
