@@ -69,7 +69,7 @@ public static partial class StandInWorld
         BoxCollider box = rock.AddComponent<BoxCollider>();
         box.center = (min + max) * 0.5f;
         box.size = max - min;
-        rock.AddComponent<MeshFilter>().sharedMesh = BoxMesh("Rock_3", min, max);
+        rock.AddComponent<MeshFilter>().sharedMesh = MakeBox("Rock_3", min, max);
         rock.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "rock" };
         return rock;
     }
@@ -112,27 +112,10 @@ public static partial class StandInWorld
 
         GameObject surface = new GameObject("WaterSurface");
         surface.transform.SetParent(lake.transform, false);
-        surface.AddComponent<MeshFilter>().sharedMesh = BoxMesh("WaterSurface", new Vector3(-size / 2f, 0f, -size / 2f), new Vector3(size / 2f, 0f, size / 2f));
+        surface.AddComponent<MeshFilter>().sharedMesh = MakeBox("WaterSurface", new Vector3(-size / 2f, 0f, -size / 2f), new Vector3(size / 2f, 0f, size / 2f));
         MeshRenderer renderer = surface.AddComponent<MeshRenderer>();
         renderer.sharedMaterial = new Material(Shader.Find("Custom/Water")) { name = "water" };
 
         lake.AddComponent<WaterVolume>().m_waterSurface = renderer;
-    }
-
-    private static Mesh BoxMesh(string name, Vector3 min, Vector3 max)
-    {
-        Vector3[] corners = new Vector3[8];
-        for (int i = 0; i < 8; i++)
-        {
-            corners[i] = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
-        }
-        Mesh mesh = new Mesh { name = name, vertices = corners };
-        mesh.triangles = new[]
-        {
-            0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4,
-            2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5,
-        };
-        mesh.RecalculateBounds();
-        return mesh;
     }
 }
