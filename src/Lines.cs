@@ -43,14 +43,8 @@ namespace Staffs
 
             GameObject go = new GameObject("SkaStaffs_ring");
             go.transform.position = at;
-            LineRenderer line = go.AddComponent<LineRenderer>();
-            line.sharedMaterial = material;
             // World space, so a following ring is moved by its points alone.
-            line.useWorldSpace = true;
-            line.textureMode = LineTextureMode.Stretch;
-            line.alignment = LineAlignment.View;
-            line.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-            line.receiveShadows = false;
+            LineRenderer line = AddLine(go, material);
             // A 20 m ring is half a metre wide, a 4 m ring a tenth of one.
             line.widthMultiplier = Mathf.Clamp(radius * 0.025f, 0.1f, 0.5f);
             line.positionCount = Segments + 1;
@@ -131,6 +125,22 @@ namespace Staffs
                 _line.SetPosition(i, point);
             }
         }
+
+        /// <summary>
+        /// A world-space line in the given material, a flat strip facing the camera that casts no shadow, as the ring
+        /// and the bolt both draw.
+        /// </summary>
+        internal static LineRenderer AddLine(GameObject go, Material material)
+        {
+            LineRenderer line = go.AddComponent<LineRenderer>();
+            line.sharedMaterial = material;
+            line.useWorldSpace = true;
+            line.textureMode = LineTextureMode.Stretch;
+            line.alignment = LineAlignment.View;
+            line.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            line.receiveShadows = false;
+            return line;
+        }
     }
 
     /// <summary>
@@ -177,13 +187,7 @@ namespace Staffs
 
             if (material != null)
             {
-                LineRenderer line = go.AddComponent<LineRenderer>();
-                line.sharedMaterial = material;
-                line.useWorldSpace = true;
-                line.textureMode = LineTextureMode.Stretch;
-                line.alignment = LineAlignment.View;
-                line.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-                line.receiveShadows = false;
+                LineRenderer line = GroundRing.AddLine(go, material);
                 line.numCornerVertices = 1;     // crisp angles, as lightning has
                 // A 90 m bolt gets 48 pieces, a 1 m spark 4.
                 int pieces = Mathf.Clamp(Mathf.CeilToInt(length / Step), FewestPieces, MostPieces);
