@@ -8,7 +8,7 @@ namespace Tests
     /// <summary>Jobs 1 and 2: the plugin loads in the host, and its settings file is written, read and clamped.</summary>
     public class LoadTests
     {
-        private static string Config(string root) => Path.Combine(root, "BepInEx", "config", "com.lanbevio.valheim.staffs.cfg");
+        internal static string Config(string root) => Path.Combine(root, "BepInEx", "config", Staffs.StaffsPlugin.PluginGuid + ".cfg");
 
         [Fact]
         public void LoadAddsHooksStaffsEffectsCommandAndSettings()

@@ -31,7 +31,7 @@ namespace Tests
         {
             using var world = new World();
             string output = world.Run("skastaffs");
-            string[] names = Regex.Match(output, @"\[console\] Ska's Staffs: (.*?)\. 'skastaffs give").Groups[1].Value.Split(", ");
+            string[] names = Regex.Match(output, $@"\[console\] {Regex.Escape(Staffs.StaffsPlugin.PluginName)}: (.*?)\. 'skastaffs give").Groups[1].Value.Split(", ");
             Assert.Equal(25, names.Distinct().Count());
             Assert.Contains("Staff of Stone", names);
             Assert.Contains("Soul Lantern Staff", names);
@@ -61,7 +61,7 @@ namespace Tests
 
             string output = world.Run("skastaffs give nothing", "skastaffs give ?!", "skastaffs give");
             Assert.Equal(2, Regex.Matches(output, "No staff of that name. Type 'skastaffs' for the list.").Count);
-            Assert.Contains("[console] Ska's Staffs: Staff of Drakes,", output);
+            Assert.Contains($"[console] {Staffs.StaffsPlugin.PluginName}: Staff of Drakes,", output);
             Assert.Equal(3, Inventory(world).Length);
 
             // 3 + 25 + 4 fill the 32 slots: the last staffs of the second 'all' find no room, one at a time.
@@ -83,7 +83,7 @@ namespace Tests
             string[] lines = { "devcommands", "skastaffs give all", "equip Staff of Light", "wait 1.5", "equip Staff of Demons", "wait 1.5" };
             Assert.DoesNotContain("[test]", World.Launch(root, lines));
 
-            string config = Path.Combine(root, "BepInEx", "config", "com.lanbevio.valheim.staffs.cfg");
+            string config = LoadTests.Config(root);
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"^Diagnostics = false", "Diagnostics = true", RegexOptions.Multiline));
             string output = World.Launch(root, lines);
             Assert.Equal(2, Regex.Matches(output, @"\[test\] Right hand: ").Count);

@@ -186,7 +186,7 @@ namespace Tests
         {
             string root = Directory.CreateTempSubdirectory("staffs-stone-").FullName;
             World.Launch(root);
-            string config = Path.Combine(root, "BepInEx", "config", "com.lanbevio.valheim.staffs.cfg");
+            string config = LoadTests.Config(root);
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"^Rock = .*$", "Rock = NoSuchRock", RegexOptions.Multiline));
 
             string output = World.Launch(root, "devcommands", "skastaffs give Staff of Stone", "equip Staff of Stone", "attack", "wait 1", "show");
