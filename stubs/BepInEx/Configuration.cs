@@ -159,8 +159,6 @@ namespace BepInEx.Configuration
         internal object DefaultValue { get; }
         internal ConfigDescription Description { get; }
         internal abstract object BoxedValue { get; }
-
-        internal abstract void SetFromText(string text);
     }
 
     /// <summary>
@@ -188,7 +186,7 @@ namespace BepInEx.Configuration
 
         internal override object BoxedValue => _value;
 
-        internal override void SetFromText(string text)
+        internal void SetFromText(string text)
         {
             _value = Clamp((T)ConfigValues.Parse(text, typeof(T)));
         }

@@ -9,12 +9,6 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public bool isPlaying { get; private set; }
 
-        public void Play()
-        {
-            isPlaying = true;
-            m_paused = false;
-        }
-
         public void Pause()
         {
             if (!isPlaying) return;

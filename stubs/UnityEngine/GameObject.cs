@@ -15,11 +15,6 @@ namespace UnityEngine
         internal bool m_keep;
         private readonly Transform m_transform;
 
-        public GameObject()
-            : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -99,8 +94,6 @@ namespace UnityEngine
                 return found;
             return default;
         }
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren<T>(this, includeInactive).ToArray();
 

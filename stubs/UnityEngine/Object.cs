@@ -47,8 +47,6 @@ namespace UnityEngine
 
         public int GetInstanceID() => m_instanceId;
 
-        public override string ToString() => name + " (" + GetType().FullName + ")";
-
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && m_destroyed);
         public override int GetHashCode() => m_instanceId;
 
@@ -70,7 +68,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy.Instantiate(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Copy.Instantiate(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Copy.Instantiate(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Copy.Instantiate(original, parent, true, position, rotation);
 
         // Destroy
         public static void Destroy(Object obj) => Destroy(obj, 0f);

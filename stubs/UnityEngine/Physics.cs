@@ -40,7 +40,6 @@ namespace UnityEngine
         internal Collider m_collider;
 
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider => m_collider;
     }
@@ -107,18 +106,6 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-
-        internal override Shape WorldShape()
-        {
-            Vector3 s = Abs(transform.lossyScale);
-            return new Shape { Kind = 1, Centre = transform.TransformPoint(center), Radius = radius * Math.Max(s.x, Math.Max(s.y, s.z)) };
-        }
-    }
-
     public class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
@@ -154,12 +141,6 @@ namespace UnityEngine
             set => m_velocity = value;
         }
 
-        public Vector3 velocity
-        {
-            get => m_velocity;
-            set => m_velocity = value;
-        }
-
         public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
@@ -171,8 +152,6 @@ namespace UnityEngine
             get => transform.position;
             set => transform.position = value;
         }
-
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
@@ -306,8 +285,8 @@ namespace UnityEngine
             if (dir.sqrMagnitude == 0f) return hits.ToArray();
             foreach (Collider c in Candidates(layerMask, queryTriggerInteraction))
             {
-                if (Cast(c.WorldShape(), origin, dir, 0f, out float distance, out Vector3 point, out Vector3 normal) && distance > 0f && distance <= maxDistance)
-                    hits.Add(new RaycastHit { m_collider = c, point = point, normal = normal, distance = distance });
+                if (Cast(c.WorldShape(), origin, dir, 0f, out float distance, out Vector3 point, out _) && distance > 0f && distance <= maxDistance)
+                    hits.Add(new RaycastHit { m_collider = c, point = point, distance = distance });
             }
             return hits.ToArray();
         }
@@ -322,12 +301,12 @@ namespace UnityEngine
                 Shape s = c.WorldShape();
                 if ((Closest(s, origin) - origin).sqrMagnitude <= radius * radius)
                 {
-                    hits.Add(new RaycastHit { m_collider = c, point = origin, normal = -dir, distance = 0f });
+                    hits.Add(new RaycastHit { m_collider = c, point = origin, distance = 0f });
                     continue;
                 }
                 if (dir.sqrMagnitude == 0f) continue;
                 if (Cast(s, origin, dir, radius, out float distance, out Vector3 centre, out Vector3 normal) && distance <= maxDistance)
-                    hits.Add(new RaycastHit { m_collider = c, point = centre - normal * radius, normal = normal, distance = distance });
+                    hits.Add(new RaycastHit { m_collider = c, point = centre - normal * radius, distance = distance });
             }
             return hits.ToArray();
         }

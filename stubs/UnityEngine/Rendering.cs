@@ -92,12 +92,6 @@ namespace UnityEngine
 
         public int renderQueue { get; set; } = -1;
 
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
         public Texture mainTexture
         {
             get => GetTexture("_MainTex");
@@ -160,7 +154,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public virtual bool isReadable => false;
     }
 
     /// <summary>Pixels kept in memory until Apply makes the texture unreadable.</summary>
@@ -180,8 +173,6 @@ namespace UnityEngine
             base.height = height;
             m_pixels = new Color[width * height];
         }
-
-        public override bool isReadable => m_readable;
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -220,16 +211,13 @@ namespace UnityEngine
         {
         }
 
-        private Texture2D m_texture;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { m_texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
-    /// <summary>Vertices and triangles; its bounds follow the vertices.</summary>
+    /// <summary>Vertices; its bounds follow them.</summary>
     public sealed class Mesh : Object
     {
         private Vector3[] m_vertices = new Vector3[0];
-        private int[] m_triangles = new int[0];
 
         public Mesh()
         {
@@ -247,11 +235,6 @@ namespace UnityEngine
                 m_vertices = (Vector3[])(value ?? new Vector3[0]).Clone();
                 RecalculateBounds();
             }
-        }
-
-        public int[] triangles
-        {
-            set => m_triangles = (int[])(value ?? new int[0]).Clone();
         }
 
         public void GetVertices(List<Vector3> vertices)
@@ -276,12 +259,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 
     public class Renderer : Component
@@ -321,21 +298,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The renderer's own copies of its materials, made on first asking.</summary>
-        public Material[] materials
-        {
-            get
-            {
-                Instance();
-                return (Material[])m_materials.Clone();
-            }
-            set
-            {
-                m_materials = (Material[])(value ?? new Material[0]).Clone();
-                m_instanced = true;
-            }
-        }
-
+        /// <summary>The renderer's own copy of its first material, made on first asking.</summary>
         public Material material
         {
             get
@@ -406,8 +369,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
-
-        public Vector3 GetPosition(int index) => m_positions[index];
     }
 
     public enum LightType

@@ -18,8 +18,6 @@ namespace UnityEngine
             return new GameObject(name) { m_asset = true };
         }
 
-        public static bool IsPrefab(GameObject go) => go != null && go.IsAsset;
-
         /// <summary>Runs the game for that long, frame by frame.</summary>
         public static void Step(float seconds)
         {

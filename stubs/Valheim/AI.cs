@@ -172,11 +172,6 @@ public class MonsterAI : BaseAI
         m_nview?.GetZDO()?.Set(s_sleepingKey, 0);
     }
 
-    public bool IsSleeping()
-    {
-        return m_sleeping;
-    }
-
     public void SetFollowTarget(GameObject go)
     {
         m_follow = go;

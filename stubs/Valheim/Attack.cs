@@ -56,15 +56,8 @@ public class Attack
     public Humanoid m_character;
     [NonSerialized]
     public ItemDrop.ItemData m_weapon;
-    [NonSerialized]
-    public Rigidbody m_body;
-    [NonSerialized]
-    public CharacterAnimEvent m_animEvent;
-    [NonSerialized]
-    public VisEquipment m_visEquipment;
 
     private static readonly Collider[] s_found = new Collider[256];
-    private static int s_projectileMask;
     private static int s_meleeMask;
 
     public Attack Clone()
@@ -77,9 +70,6 @@ public class Attack
     public bool Start(Humanoid character, Rigidbody body, CharacterAnimEvent animEvent, VisEquipment visEquipment, ItemDrop.ItemData weapon)
     {
         m_character = character;
-        m_body = body;
-        m_animEvent = animEvent;
-        m_visEquipment = visEquipment;
         m_weapon = weapon;
         if (m_perBurstResourceUsage)
         {
@@ -186,7 +176,6 @@ public class Attack
             m_pushForce = m_weapon.m_shared.m_attackForce * m_forceMultiplier,
             m_staggerMultiplier = m_staggerMultiplier,
             m_skill = m_weapon.m_shared.m_skillType,
-            m_toolTier = m_weapon.m_shared.m_toolTier,
             m_blockable = true,
             m_dodgeable = true,
             m_hitType = m_character.IsPlayer() ? HitData.HitType.PlayerHit : HitData.HitType.EnemyHit,

@@ -407,10 +407,6 @@ public class Character : MonoBehaviour, IDestructible, IMonoUpdater
         {
             return capsule.radius * scale;
         }
-        if (m_collider is SphereCollider sphere)
-        {
-            return sphere.radius * scale;
-        }
         return 0.5f * scale;
     }
 
@@ -500,11 +496,6 @@ public class Humanoid : Character
         return m_inventory;
     }
 
-    public ItemDrop.ItemData GetRightItem()
-    {
-        return m_rightItem;
-    }
-
     public ItemDrop.ItemData GetCurrentWeapon()
     {
         return m_rightItem;
@@ -537,7 +528,6 @@ public class Humanoid : Character
         {
             return false;
         }
-        item.m_equipped = true;
         SetupVisEquipment();
         return true;
     }
@@ -560,7 +550,6 @@ public class Humanoid : Character
         {
             return;
         }
-        item.m_equipped = false;
         SetupVisEquipment();
     }
 
@@ -816,11 +805,6 @@ public class Player : Humanoid
         return m_pvp;
     }
 
-    public void SetPVP(bool enabled)
-    {
-        m_pvp = enabled;
-    }
-
     /// <summary>What the screen shows the player: printed as "[message] text".</summary>
     public override void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null, bool localize = true)
     {
@@ -888,7 +872,6 @@ public class Skills
 
     public class Skill
     {
-        public SkillType m_type;
         public float m_level;
         public float m_accumulator;
 
@@ -904,7 +887,7 @@ public class Skills
     {
         if (!m_skillData.TryGetValue(skillType, out Skill skill))
         {
-            skill = new Skill { m_type = skillType };
+            skill = new Skill();
             m_skillData[skillType] = skill;
         }
         return skill;

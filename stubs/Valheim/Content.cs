@@ -132,7 +132,6 @@ public static partial class StandInWorld
         ItemDrop drop = prefab.AddComponent<ItemDrop>();
         ItemDrop.ItemData.SharedData shared = drop.m_itemData.m_shared;
         shared.m_name = token;
-        shared.m_description = token + "_description";
         shared.m_itemType = type;
         shared.m_skillType = skill;
         shared.m_useDurability = type != ItemDrop.ItemData.ItemType.Helmet;
@@ -294,11 +293,6 @@ public static partial class StandInWorld
             corners[i] = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
         }
         Mesh mesh = new Mesh { name = name, vertices = corners };
-        mesh.triangles = new[]
-        {
-            0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4,
-            2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5,
-        };
         mesh.RecalculateBounds();
         return mesh;
     }

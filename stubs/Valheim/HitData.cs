@@ -71,11 +71,6 @@ public class HitData
         {
             return m_damage + m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit;
         }
-
-        public DamageTypes Clone()
-        {
-            return this;
-        }
     }
 
     public DamageTypes m_damage;
@@ -86,7 +81,6 @@ public class HitData
     public bool m_blockable;
     public bool m_dodgeable;
     public bool m_ranged;
-    public int m_toolTier;
     public Skills.SkillType m_skill;
     public HitType m_hitType;
 

@@ -42,7 +42,6 @@ public class EnemyHud : MonoBehaviour
 {
     public class HudData
     {
-        public Character m_character;
         public GameObject m_gui;
         public GameObject m_level2;
         public GameObject m_level3;
@@ -102,7 +101,7 @@ public class EnemyHud : MonoBehaviour
     {
         if (!m_huds.TryGetValue(c, out HudData hud))
         {
-            hud = new HudData { m_character = c, m_gui = new GameObject("EnemyHud_" + c.name) };
+            hud = new HudData { m_gui = new GameObject("EnemyHud_" + c.name) };
             hud.m_gui.transform.SetParent(transform, false);
             hud.m_level2 = StarRow(hud.m_gui.transform, "level_2", 1);
             hud.m_level3 = StarRow(hud.m_gui.transform, "level_3", 2);

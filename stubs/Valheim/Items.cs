@@ -43,11 +43,9 @@ public class ItemDrop : MonoBehaviour
         public int m_stack = 1;
         public float m_durability = 100f;
         public int m_quality = 1;
-        public int m_variant;
         public SharedData m_shared = new SharedData();
         /// <summary>The prefab it was made from (its name picks the model held in the hand).</summary>
         public GameObject m_dropPrefab;
-        public bool m_equipped;
 
         /// <summary>A copy that shares the shared data, as every item of a kind does.</summary>
         public ItemData Clone()
@@ -94,8 +92,6 @@ public class ItemDrop : MonoBehaviour
             public ItemType m_itemType = ItemType.Misc;
             public Sprite[] m_icons = new Sprite[0];
             public int m_maxStackSize = 1;
-            public int m_maxQuality = 1;
-            public float m_weight = 1f;
 
             public bool m_useDurability;
             public float m_useDurabilityDrain = 1f;
@@ -103,7 +99,6 @@ public class ItemDrop : MonoBehaviour
             public float m_durabilityPerLevel = 50f;
 
             public Skills.SkillType m_skillType = Skills.SkillType.None;
-            public int m_toolTier;
             public HitData.DamageTypes m_damages;
             public HitData.DamageTypes m_damagesPerLevel;
             public float m_attackForce = 30f;
@@ -122,14 +117,12 @@ public class ItemDrop : MonoBehaviour
 /// <summary>What a character carries: a grid of slots, each holding one item or one stack.</summary>
 public class Inventory
 {
-    public string m_name;
     private readonly int m_width;
     private readonly int m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
 
     public Inventory(string name, Sprite bkg, int w, int h)
     {
-        m_name = name;
         m_width = w;
         m_height = h;
     }
@@ -142,11 +135,6 @@ public class Inventory
     public int GetEmptySlots()
     {
         return m_width * m_height - m_inventory.Count;
-    }
-
-    public bool HaveEmptySlot()
-    {
-        return GetEmptySlots() > 0;
     }
 
     public bool ContainsItem(ItemDrop.ItemData item)
@@ -194,7 +182,6 @@ public class Inventory
         ItemDrop.ItemData item = drop.m_itemData.Clone();
         item.m_dropPrefab = prefab;
         item.m_stack = amount;
-        item.m_equipped = false;
         item.m_durability = item.GetMaxDurability();
         return AddItem(item);
     }
@@ -250,11 +237,6 @@ public class ObjectDB : MonoBehaviour
     {
         return m_StatusEffects.Find(effect => effect && effect.NameHash() == nameHash);
     }
-
-    public Recipe GetRecipe(ItemDrop.ItemData item)
-    {
-        return item == null ? null : m_recipes.Find(recipe => recipe && recipe.m_item && recipe.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name);
-    }
 }
 
 /// <summary>How an item is made: where, and from what.</summary>
@@ -264,7 +246,6 @@ public class Recipe : ScriptableObject
     public int m_amount = 1;
     public bool m_enabled = true;
     public CraftingStation m_craftingStation;
-    public int m_minStationLevel = 1;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
 }
 
@@ -272,7 +253,6 @@ public class Recipe : ScriptableObject
 public class Piece : MonoBehaviour
 {
     public string m_name = "";
-    public Requirement[] m_resources = new Requirement[0];
 
     [Serializable]
     public class Requirement
@@ -280,7 +260,6 @@ public class Piece : MonoBehaviour
         public ItemDrop m_resItem;
         public int m_amount = 1;
         public int m_amountPerLevel = 1;
-        public bool m_recover = true;
     }
 }
 

@@ -60,11 +60,6 @@ public class ZNet : MonoBehaviour
     {
         return s_epoch + TimeSpan.FromSeconds(Time.time);
     }
-
-    public double GetTimeSeconds()
-    {
-        return Time.time;
-    }
 }
 
 /// <summary>A message written value by value; the receiver reads its own copy in the same order.</summary>
@@ -90,7 +85,6 @@ public class ZPackage
     public void Write(long data) { m_writer.Write(data); }
     public void Write(float data) { m_writer.Write(data); }
     public void Write(bool data) { m_writer.Write(data); }
-    public void Write(string data) { m_writer.Write(data ?? ""); }
 
     public void Write(Vector3 data)
     {
@@ -103,7 +97,6 @@ public class ZPackage
     public long ReadLong() { return m_reader.ReadInt64(); }
     public float ReadSingle() { return m_reader.ReadSingle(); }
     public bool ReadBool() { return m_reader.ReadBoolean(); }
-    public string ReadString() { return m_reader.ReadString(); }
 
     public Vector3 ReadVector3()
     {
@@ -180,7 +173,6 @@ public class ZDO
     private readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
 
     public int m_prefab;
-    public long m_owner;
 
     private T Get<T>(int hash, T defaultValue)
     {
@@ -191,27 +183,15 @@ public class ZDO
     public void Set(int hash, int value) { m_values[hash] = value; }
     public void Set(int hash, long value) { m_values[hash] = value; }
     public void Set(int hash, string value) { m_values[hash] = value; }
-    public void Set(int hash, Vector3 value) { m_values[hash] = value; }
 
     public float GetFloat(int hash, float defaultValue = 0f) { return Get(hash, defaultValue); }
     public int GetInt(int hash, int defaultValue = 0) { return Get(hash, defaultValue); }
     public long GetLong(int hash, long defaultValue = 0L) { return Get(hash, defaultValue); }
     public string GetString(int hash, string defaultValue = "") { return Get(hash, defaultValue); }
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) { return Get(hash, defaultValue); }
 
     public int GetPrefab()
     {
         return m_prefab;
-    }
-
-    public bool IsOwner()
-    {
-        return true;
-    }
-
-    public void SetOwner(long uid)
-    {
-        m_owner = uid;
     }
 }
 
@@ -223,8 +203,6 @@ public class ZNetView : MonoBehaviour
 
     /// <summary>While set, the next view to wake takes this ZDO (an object made again from its values) instead of a new one.</summary>
     internal static ZDO m_initZDO;
-
-    private static readonly int s_scaleKey = "scale".GetStableHashCode();
 
     public bool m_syncInitialScale;
 
@@ -241,7 +219,6 @@ public class ZNetView : MonoBehaviour
         m_zdo = m_initZDO ?? new ZDO
         {
             m_prefab = PrefabName(gameObject.name).GetStableHashCode(),
-            m_owner = ZNet.instance ? ZNet.instance.GetUID() : 0L,
         };
         if (ZNetScene.instance)
         {
@@ -281,19 +258,12 @@ public class ZNetView : MonoBehaviour
 
     public void ClaimOwnership()
     {
-        if (m_zdo != null && ZNet.instance)
-        {
-            m_zdo.SetOwner(ZNet.instance.GetUID());
-        }
+        // One peer: this machine already owns every object.
     }
 
     public void SetLocalScale(Vector3 scale)
     {
         transform.localScale = scale;
-        if (m_zdo != null && m_syncInitialScale)
-        {
-            m_zdo.Set(s_scaleKey, scale);
-        }
     }
 
     public void Destroy()
@@ -309,11 +279,6 @@ public class ZNetView : MonoBehaviour
     }
 
     public void Register(string name, Action<long> f)
-    {
-        Functions()[name.GetStableHashCode()] = f;
-    }
-
-    public void Register<T>(string name, Action<long, T> f)
     {
         Functions()[name.GetStableHashCode()] = f;
     }

@@ -69,11 +69,6 @@ public class StatusEffect : ScriptableObject
     {
         return m_ttl - m_time;
     }
-
-    public float GetDuration()
-    {
-        return m_time;
-    }
 }
 
 /// <summary>A character's status effects: added as copies, ticked each physics step, ended at their time.</summary>
@@ -82,14 +77,12 @@ public class SEMan
     public static readonly int s_statusEffectFrost = "Frost".GetStableHashCode();
 
     protected readonly Character m_character;
-    protected readonly ZNetView m_nview;
     protected readonly List<StatusEffect> m_statusEffects = new List<StatusEffect>();
     private readonly List<StatusEffect> m_removed = new List<StatusEffect>();
 
     public SEMan(Character character, ZNetView nview)
     {
         m_character = character;
-        m_nview = nview;
     }
 
     /// <summary>A copy of the template on this character; one already there has its time restarted when asked.</summary>
@@ -132,11 +125,6 @@ public class SEMan
         return true;
     }
 
-    public bool RemoveStatusEffect(StatusEffect se, bool quiet = false)
-    {
-        return se != null && RemoveStatusEffect(se.NameHash(), quiet);
-    }
-
     public void RemoveAllStatusEffects(bool quiet = false)
     {
         foreach (StatusEffect effect in new List<StatusEffect>(m_statusEffects))
@@ -162,11 +150,6 @@ public class SEMan
             }
         }
         return null;
-    }
-
-    public bool HaveStatusEffect(int nameHash)
-    {
-        return GetStatusEffect(nameHash) != null;
     }
 
     public List<StatusEffect> GetStatusEffects()
