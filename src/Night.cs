@@ -42,7 +42,8 @@ namespace Staffs
 
         public static void Begin(Vector3 centre, float seconds, bool day)
         {
-            s_holding = false;
+            // A sky still held stays held: the first tick takes it over from there, or lets it go
+            // at once when the player is not near the new call.
             s_blend = 0f;
             s_day = day;
             s_centre = centre;
@@ -74,10 +75,10 @@ namespace Staffs
             // Height is ignored. Leaving the radius, going indoors or running out of time all
             // count as not near.
             bool near = !expired && me && !me.InInterior() && Utils.DistanceXZ(me.transform.position, s_centre) < radius;
-            if (near && !s_holding)
+            if (near && (!s_holding || s_blend <= 0f))
             {
-                // Captured once on entering. Stepping out and back in before the fade ends keeps
-                // the old start and the current blend.
+                // Captured once on entering, or when a new call begins. Stepping out and back in
+                // before the fade ends keeps the old start and the current blend.
                 s_from = environment.GetDayFraction();
                 // The sun goes to noon; the night goes to the nearer midnight.
                 s_target = s_day ? 0.5f : s_from < 0.5f ? 0f : 1f;

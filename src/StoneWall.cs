@@ -15,7 +15,7 @@ namespace Staffs
         private static GameObject s_prefab;
 
         // The size of the cloned rock's meshes before it is stretched.
-        private static Bounds s_shape;
+        internal static Bounds s_shape;
 
         // Stored on the wall: when it was raised, and how many seconds it stands.
         public static readonly int BornKey = "SkaStaffs_born".GetStableHashCode();
@@ -59,7 +59,6 @@ namespace Staffs
                 }
 
                 wall.AddComponent<RisingWall>();
-                PrefabManager.Instance.AddPrefab(new CustomPrefab(wall, false));
 
                 // Cast divides the wall's size by these extents, so an axis near zero would give
                 // an enormous or infinite scale.
@@ -70,6 +69,7 @@ namespace Staffs
                     continue;
                 }
 
+                PrefabManager.Instance.AddPrefab(new CustomPrefab(wall, false));
                 s_prefab = wall;
                 StaffsPlugin.Log.LogInfo("Staff of Stone: the wall is a copy of '" + source + "', " +
                     (s_shape.size.x).ToString("0.##") + " x " + (s_shape.size.y).ToString("0.##") +
@@ -254,7 +254,10 @@ namespace Staffs
             // A life of zero or less keeps the wall until it is broken.
             if (life <= 0f || Age() <= life) { return; }
 
-            StoneWall.Show(transform.position, 3f);
+            // The ring sits on the ground under the middle of the stretched rock, as long as the wall.
+            Bounds shape = StoneWall.s_shape;
+            Vector3 bottom = transform.TransformPoint(new Vector3(shape.center.x, shape.min.y, shape.center.z));
+            StoneWall.Show(bottom + Vector3.up * 0.4f, shape.size.x * transform.localScale.x);
             _view.Destroy();
         }
     }

@@ -360,9 +360,9 @@ namespace Staffs
         }
 
         var ai = summon.GetComponent<MonsterAI>();
-        // The caster is looked up again only for a creature with a MonsterAI that has lost its
-        // follow target.
-        if (!ai || ai.GetFollowTarget())
+        // The caster is looked up again only for a tame creature with a MonsterAI that has lost
+        // its follow target.
+        if (!ai || ai.GetFollowTarget() || !summon.IsTamed())
         {
           continue;
         }

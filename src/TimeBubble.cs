@@ -806,6 +806,7 @@ namespace Staffs
 
                 if (!body || body.isKinematic)
                 {
+                    Free(held);
                     gone.Add(body);
                     continue;
                 }

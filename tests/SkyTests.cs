@@ -380,6 +380,18 @@ namespace Tests
             Assert.Equal(1f, EnvMan.instance.GetDayFraction());
             world.Run("goto 0 0 3500", "wait 6");
             Assert.Equal(0.52f, EnvMan.instance.GetDayFraction(), 0.01f);
+
+            // Back under the night, another player calls the sun 400 m away: that call replaces this one, and the
+            // sky here is the world's own again.
+            world.Run("goto 0 0", "wait 6");
+            Assert.Equal(1f, EnvMan.instance.GetDayFraction());
+            var call = new ZPackage();
+            call.Write((int)System.Enum.Parse(typeof(Staffs.StaffsPlugin).Assembly.GetType("Staffs.Net+Kind"), "Sun"));
+            call.Write(new Vector3(400f, 0f, 0f));
+            call.Write(120f);
+            ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "PridaNia_Ability", call);
+            world.Run("wait 1");
+            Assert.Equal(0.53f, EnvMan.instance.GetDayFraction(), 0.01f);
         }
     }
 }
