@@ -732,8 +732,7 @@ namespace Staffs
                         return;
                     }
 
-                    // The game's two-star row is copied; it needs at least two stars to tell the step
-                    // between them.
+                    // The game's two-star row is copied.
                     Transform row = gui.transform.Find("level_3");
                     // The copied row needs at least two stars to measure their spacing.
                     if (!row || row.childCount < 2)
@@ -752,8 +751,8 @@ namespace Staffs
                     Vector3 step = second.localPosition - first.localPosition;
                     // One star per level above the first, at most five: level 4 gives 3, level 6
                     // gives 5, level 10 still 5.
-                    int rise = Mathf.Min(c.GetLevel() - 1, 5);
-                    for (int i = 2; i < rise; i++)
+                    int stars = Mathf.Min(c.GetLevel() - 1, 5);
+                    for (int i = 2; i < stars; i++)
                     {
                         Transform star = UnityEngine.Object.Instantiate(second.gameObject, shown.transform)
                                                            .transform;
@@ -767,7 +766,7 @@ namespace Staffs
                     {
                         // Shifted back by half the added width: at level 6 three stars are added
                         // and the row moves one and a half steps.
-                        part.localPosition -= step * (rise - 2) / 2f;
+                        part.localPosition -= step * (stars - 2) / 2f;
                     }
                 }
                 catch (Exception e)

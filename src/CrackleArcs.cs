@@ -57,9 +57,9 @@ internal static class CrackleArcs
                     // The shaft runs along local z and its cross-section lies in x–y. u steps 0,
                     // 1/8 … 1 over the nine points.
                     float u = i / 8f, z = start + length * u, deg = (pitch + bow * u) * Mathf.Deg2Rad;
-                    Vector3 out_ = new Vector3(Mathf.Cos(deg), Mathf.Sin(deg), 0f);
-                    path.Add(out_ * (ShaftRadius(s, z) + Clear) + Vector3.forward * z);
-                    outward.Add(out_);
+                    Vector3 dir = new Vector3(Mathf.Cos(deg), Mathf.Sin(deg), 0f);
+                    path.Add(dir * (ShaftRadius(s, z) + Clear) + Vector3.forward * z);
+                    outward.Add(dir);
                 }
                 break;
             }
@@ -71,11 +71,11 @@ internal static class CrackleArcs
                 for (int i = 0; i < 10; i++)
                 {
                     float deg = (start + turn * i / 9f) * Mathf.Deg2Rad;
-                    Vector3 out_ = new Vector3(Mathf.Cos(deg), 0f, Mathf.Sin(deg));
+                    Vector3 dir = new Vector3(Mathf.Cos(deg), 0f, Mathf.Sin(deg));
                     // The 0.004 stand-off keeps the arc just above the surface rather than inside
                     // it.
-                    path.Add(s.Orb + out_ * (s.RingRadius + 0.004f));
-                    outward.Add(out_);
+                    path.Add(s.Orb + dir * (s.RingRadius + 0.004f));
+                    outward.Add(dir);
                 }
                 break;
             }
@@ -93,9 +93,9 @@ internal static class CrackleArcs
                 Vector3 end = Quaternion.AngleAxis(Random.Range(35f, 115f), side) * pole;
                 for (int i = 0; i < 10; i++)
                 {
-                    Vector3 out_ = Vector3.Slerp(pole, end, i / 9f).normalized;
-                    path.Add(s.Orb + out_ * (s.OrbRadius + 0.004f));
-                    outward.Add(out_);
+                    Vector3 dir = Vector3.Slerp(pole, end, i / 9f).normalized;
+                    path.Add(s.Orb + dir * (s.OrbRadius + 0.004f));
+                    outward.Add(dir);
                 }
                 break;
             }

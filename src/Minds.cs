@@ -60,8 +60,8 @@ namespace Staffs
         /// <summary>
         /// Both stay null when the lookup fails, and ForgetTarget then does nothing.
         /// </summary>
-        private static HarmonyLib.AccessTools.FieldRef<MonsterAI, Character> s_targetCreature;
-        private static HarmonyLib.AccessTools.FieldRef<MonsterAI, StaticTarget> s_targetStatic;
+        private static AccessTools.FieldRef<MonsterAI, Character> s_targetCreature;
+        private static AccessTools.FieldRef<MonsterAI, StaticTarget> s_targetStatic;
 
         // Every creature a staff holds right now, kept by the effects themselves.
         private static readonly Dictionary<Character, SE_Mind> s_held = new Dictionary<Character, SE_Mind>();
@@ -84,8 +84,8 @@ namespace Staffs
 
             try
             {
-                s_targetCreature = HarmonyLib.AccessTools.FieldRefAccess<MonsterAI, Character>("m_targetCreature");
-                s_targetStatic = HarmonyLib.AccessTools.FieldRefAccess<MonsterAI, StaticTarget>("m_targetStatic");
+                s_targetCreature = AccessTools.FieldRefAccess<MonsterAI, Character>("m_targetCreature");
+                s_targetStatic = AccessTools.FieldRefAccess<MonsterAI, StaticTarget>("m_targetStatic");
             }
             catch (Exception error)
             {
@@ -106,7 +106,7 @@ namespace Staffs
             float radius = confuse ? Settings.ConfusionRadius.Value : Settings.PeaceRadius.Value;
             bool bosses = confuse ? Settings.ConfusionBosses.Value : Settings.PeaceBosses.Value;
 
-            int here = 0;
+            int elsewhere = 0;
             List<Character> given = Targets.EnemiesNear(player, centre, radius, bosses);
             foreach (Character character in given)
             {
@@ -124,7 +124,7 @@ namespace Staffs
                 {
                     man.AddStatusEffect(effect.NameHash(), true);
                     // Counts the creatures run by other games, for the log.
-                    here++;
+                    elsewhere++;
                 }
             }
 
@@ -139,9 +139,9 @@ namespace Staffs
                 : confuse ? given.Count + " turn on each other" : given.Count + " lay down their anger");
             StaffsPlugin.Log.LogInfo(label + ": " + given.Count + " enemy(ies) within " + radius.ToString("0.#") + " m " +
                 (confuse ? "confused" : "at peace") + " for " + (confuse ? Settings.ConfusionSeconds.Value : Settings.PeaceSeconds.Value).ToString("0.#") + " s" +
-                (given.Count > 0 ? " (" + string.Join(", ", new List<Character>(given.GetRange(0, Math.Min(given.Count, 8))).ConvertAll(
+                (given.Count > 0 ? " (" + string.Join(", ", given.GetRange(0, Math.Min(given.Count, 8)).ConvertAll(
                     enemy => enemy.name.Replace("(Clone)", ""))) + (given.Count > 8 ? ", ..." : "") + ")" : "") +
-                (here > 0 ? "; " + here + " of them run by another player's game, which needs the mod too." : "."));
+                (elsewhere > 0 ? "; " + elsewhere + " of them run by another player's game, which needs the mod too." : "."));
             return true;
         }
 

@@ -118,15 +118,15 @@ namespace Staffs
 
                     case Kind.Lantern:
                         // The fields are read in order into locals because SoulLantern.Begin takes
-                        // them only after the optional third value is settled.
-                        long owner = package.ReadLong();
-                        Vector3 position = package.ReadVector3();
-                        float first = package.ReadSingle();
-                        float second = package.ReadSingle();
+                        // them only after the optional push is settled.
+                        long caster = package.ReadLong();
+                        Vector3 at = package.ReadVector3();
+                        float radius = package.ReadSingle();
+                        float seconds = package.ReadSingle();
                         // Older senders leave the last value out.
-                        float third = package.GetPos() < package.Size() ? package.ReadSingle() : 0f;
-                        // A message without the third value passes 0 here.
-                        SoulLantern.Begin(owner, position, first, second, third);
+                        float push = package.GetPos() < package.Size() ? package.ReadSingle() : 0f;
+                        // A message without the push passes 0 here.
+                        SoulLantern.Begin(caster, at, radius, seconds, push);
                         break;
 
                     case Kind.TimeSlow:

@@ -71,18 +71,18 @@ namespace Staffs
                 config.AddRequirement(item, amount, amountPerLevel);
 
             // A copy of the game's own prefab, so the staff keeps its rig, animations and attack.
-            var item2 = new CustomItem(def.Id, def.Base, config);
+            var customItem = new CustomItem(def.Id, def.Base, config);
             // Throws before anything else is built, so a bad Base never reaches Jotunn.
-            if (item2.ItemPrefab == null)
+            if (customItem.ItemPrefab == null)
                 throw new InvalidOperationException($"Could not copy {def.Base}.");
 
-            var attach = item2.ItemPrefab.transform.Find("attach");
+            var attach = customItem.ItemPrefab.transform.Find("attach");
             if (attach == null)
                 throw new InvalidOperationException($"{def.Base} has no 'attach' child.");
 
             // The visual must exist before the materials, collider, effects and light, which all
             // work on it.
-            var visual = ReplaceVisual(attach, asset, item2.ItemPrefab.layer);
+            var visual = ReplaceVisual(attach, asset, customItem.ItemPrefab.layer);
             // Cleared before PrepareMaterials, the only path that sets it, so a previous staff's
             // value never shows in this staff's log.
             s_importedHow = null;    // set per part by the imported-materials path
@@ -101,9 +101,9 @@ namespace Staffs
 
             // The light hangs from attach, not from the visual, so the icon's copy of the visual
             // has no light in it.
-            var lightAt = AddLight(attach, visual, def, item2.ItemPrefab.layer);
+            var lightAt = AddLight(attach, visual, def, customItem.ItemPrefab.layer);
 
-            var shared = item2.ItemDrop.m_itemData.m_shared;
+            var shared = customItem.ItemDrop.m_itemData.m_shared;
 
             // The staff's abilities, set before the icon is rendered.
             Abilities.Configure(def, shared);
@@ -116,7 +116,7 @@ namespace Staffs
             // Gets the rendered icon, the vanilla one, or null when the item has no icons at all.
             Abilities.AddRecharge(def, shared.m_icons is { Length: > 0 } icons ? icons[0] : null);
 
-            if (!ItemManager.Instance.AddItem(item2))
+            if (!ItemManager.Instance.AddItem(customItem))
                 throw new InvalidOperationException($"Jotunn refused to add {def.Id}.");
 
             var adding = $"Added {def.Id} ({def.Name}): copied from {def.Base}, ability {def.Ability}, {prepared} material(s) ";
@@ -125,7 +125,7 @@ namespace Staffs
                 $"across {shown.size.x:0.##} x {shown.size.y:0.##} m, " +
                 $"light {(lightAt.HasValue ? $"{def.Light} at {lightAt.Value.z:0.##} m" : "none")}, " +
                 $"icon {(icon != null ? "rendered" : "vanilla")}, " +
-                $"recipe {string.Join(", ", def.Recipe.Select(r => $"{r.Item1} {r.Item2}"))}");
+                $"recipe {string.Join(", ", def.Recipe.Select(r => $"{r.item} {r.amount}"))}");
         }
 
         /// <summary>

@@ -289,20 +289,20 @@ namespace Staffs
             for (var y = 0; y < height; y++)
             {
                 // Pixel centres run from 1/128 to 127/128.
-                var height_frac = (y + 0.5f) / height;
+                var heightFraction = (y + 0.5f) / height;
                 // The half-width of the flame. The square-root term rounds the base below 22% of
                 // the height, where the half-width peaks at about 0.365. Above that point it
                 // narrows to nothing at the top.
-                var ramp = 0.44f * Mathf.Pow(1f - height_frac, 0.75f)
-                         * Mathf.Sqrt(Mathf.Clamp01(height_frac / 0.22f));
+                var ramp = 0.44f * Mathf.Pow(1f - heightFraction, 0.75f)
+                         * Mathf.Sqrt(Mathf.Clamp01(heightFraction / 0.22f));
                 for (var x = 0; x < width; x++)
                 {
                     // 0 at the centre column, rising to about 0.49 at either edge.
-                    var off_centre = Mathf.Abs((x + 0.5f) / width * 2f - 1f) * 0.5f;
-                    var column = ramp > 0.001f ? Mathf.Clamp01(1f - off_centre / ramp) : 0f;
+                    var offCentre = Mathf.Abs((x + 0.5f) / width * 2f - 1f) * 0.5f;
+                    var column = ramp > 0.001f ? Mathf.Clamp01(1f - offCentre / ramp) : 0f;
                     // The power softens the edge. The second factor fades the top third; at 90% of
                     // the height it is 0.3.
-                    column = Mathf.Pow(column, 1.4f) * Mathf.Clamp01((1f - height_frac) * 3f);
+                    column = Mathf.Pow(column, 1.4f) * Mathf.Clamp01((1f - heightFraction) * 3f);
                     texture.SetPixel(x, y, new Color(1f, 1f, 1f, column));
                 }
             }

@@ -99,11 +99,11 @@ namespace Staffs
       var arc = count <= 1 ? 0f : 1.5f + 0.3f * count;
       var made = 0;
       var health = 0f;
-      for (var made_i = 0; made_i < count; made_i++)
+      for (var i = 0; i < count; i++)
       {
         // The bearings are spread evenly around the ring, so 4 creatures sit at 0°, 90°, 180° and
         // 270°.
-        var bearing = 2 * Mathf.PI * made_i / Mathf.Max(1, count);
+        var bearing = 2 * Mathf.PI * i / Mathf.Max(1, count);
         var spot = Vfx.OnGround(centre + new Vector3(Mathf.Cos(bearing), 0f, Mathf.Sin(bearing)) * arc);
 
         var creatureObject = Object.Instantiate(prefab, spot, Quaternion.LookRotation(facing));

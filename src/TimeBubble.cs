@@ -43,7 +43,7 @@ namespace Staffs
 
         /// <remarks>A <c>Field</c>+<c>GetValue</c> is a hashtable lookup and a boxing per enemy per refresh;
         /// the <c>FieldRef</c> is a raw read.</remarks>
-        private static readonly AccessTools.FieldRef<BaseAI, Character> s_mind = AccessTools.FieldRefAccess<BaseAI, Character>("m_character");
+        private static readonly AccessTools.FieldRef<BaseAI, Character> s_aiCharacter = AccessTools.FieldRefAccess<BaseAI, Character>("m_character");
 
         /// <remarks>An animator's speed as the game set it, and the speed the bubble last set it to: a speed that
         /// is not ours is a change of the game's and is taken as the new one.</remarks>
@@ -423,7 +423,7 @@ namespace Staffs
                 {
                     // Goes by the character the AI drives; a null or destroyed one, or anything
                     // that is not a BaseAI, runs at full speed.
-                    float factor = updater is BaseAI ai && ai ? For(s_mind(ai)) : 1f;
+                    float factor = updater is BaseAI ai && ai ? For(s_aiCharacter(ai)) : 1f;
 
                     // A frozen updater is not called at all, rather than called with a zero delta.
                     if (factor > 0f)
@@ -770,7 +770,7 @@ namespace Staffs
             {
                 // All layers, triggers left out. At most 1024 colliders per bubble are seen in one
                 // scan.
-                int count = Physics.OverlapSphereNonAlloc(bubble.Centre, bubble.Radius, s_hits, -1, QueryTriggerInteraction.Ignore);
+                int count = Physics.OverlapSphereNonAlloc(bubble.Centre, bubble.Radius, s_hits, Physics.AllLayers, QueryTriggerInteraction.Ignore);
 
                 for (int i = 0; i < count; i++)
                 {
