@@ -198,7 +198,7 @@ namespace Staffs
             {
                 // Everything along this step, nearest first; the shot stops at the first thing it may hit.
                 RaycastHit[] hits = Physics.SphereCastAll(transform.position, 0.12f, step / stepLength, stepLength, s_mask, QueryTriggerInteraction.Ignore);
-                System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+                Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
                 foreach (RaycastHit hit in hits)
                 {
                     Character struck = hit.collider.GetComponentInParent<Character>();

@@ -134,7 +134,7 @@ namespace Staffs
 
             StaffsPlugin.Log.LogInfo("Staff of Gravity: a well of " + radius.ToString("0.#") + " m at " + spot.x.ToString("0") + ", " +
                 spot.y.ToString("0") + ", " + spot.z.ToString("0") + " for " + seconds.ToString("0.#") + " s; this game holds " + held.Count + " creature(s)" +
-                (held.Count > 0 ? " (" + string.Join(", ", new List<string>(held.GetRange(0, Math.Min(held.Count, 8)))) +
+                (held.Count > 0 ? " (" + string.Join(", ", held.GetRange(0, Math.Min(held.Count, 8))) +
                     (held.Count > 8 ? ", ..." : "") + ")." : "."));
         }
     }

@@ -21,7 +21,7 @@ namespace Staffs
         public float Brightness { get; set; } = 1f;
         public string Light { get; set; } = "";
         // The crackle around the icon, if any.
-        public System.Nullable<CrackleShape> Crackle { get; set; }
+        public CrackleShape? Crackle { get; set; }
         /// <summary>
         /// Get-only, so it is filled in place.
         /// </summary>

@@ -25,7 +25,7 @@ namespace Staffs
         {
             // Only a successful call sets s_prefab. If no rock worked, it stays null and a later
             // call tries the list again.
-            if ((bool)s_prefab) { return; }
+            if (s_prefab) { return; }
 
             // The settings name the rocks to clone; the first one that exists and can be measured wins.
             foreach (string name in Settings.StoneRock.Value.Split(','))
@@ -52,7 +52,7 @@ namespace Staffs
                 }
 
                 ZNetView view = wall.GetComponent<ZNetView>();
-                if ((bool)view)
+                if (view)
                 {
                     // The stretched scale is sent to the other players.
                     view.m_syncInitialScale = true;
@@ -72,8 +72,8 @@ namespace Staffs
                 PrefabManager.Instance.AddPrefab(new CustomPrefab(wall, false));
                 s_prefab = wall;
                 StaffsPlugin.Log.LogInfo("Staff of Stone: the wall is a copy of '" + source + "', " +
-                    (s_shape.size.x).ToString("0.##") + " x " + (s_shape.size.y).ToString("0.##") +
-                    " x " + (s_shape.size.z).ToString("0.##") + " m before it is stretched, " +
+                    s_shape.size.x.ToString("0.##") + " x " + s_shape.size.y.ToString("0.##") +
+                    " x " + s_shape.size.z.ToString("0.##") + " m before it is stretched, " +
                     (view ? "sent to other players" : "WITHOUT a network part") + ", " +
                     wall.GetComponentsInChildren<Destructible>(true).Length + " breakable part(s).");
                 return;
