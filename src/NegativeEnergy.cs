@@ -28,7 +28,7 @@ internal static class NegativeEnergy
         Vector3 end = eye + dir * range;
         IDestructible struck = null;
         // RaycastAll returns hits in no set order, so they are sorted to find the nearest first.
-        foreach (RaycastHit hit in Physics.RaycastAll(eye, dir, range, s_mask, QueryTriggerInteraction.Ignore).OrderBy(h => h.distance).ToList())
+        foreach (RaycastHit hit in Physics.RaycastAll(eye, dir, range, s_mask, QueryTriggerInteraction.Ignore).OrderBy(h => h.distance))
         {
             Character character = hit.collider.GetComponentInParent<Character>();
             if (character == player) continue;                  // never the caster
